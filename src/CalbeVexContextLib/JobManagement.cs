@@ -444,7 +444,7 @@ namespace Calbevex.JobManagement {
 	/// <summary>
 	/// Interface for module configuration data on a smart card module
 	/// </summary>
-	public interface ISmartCardModuleConfig : IModuleConfig, IModule {
+	public interface ISmartCardModuleConfig : IModuleConfig {
         /// <summary>
         /// Station configuration
         /// </summary>
